@@ -156,7 +156,7 @@ public class TransparentWindow : Form
             SetWindowPos(Handle, (IntPtr)HWND_TOPMOST, 0, 0, 0, 0, SWP_NOSIZE | SWP_NOZORDER);
 
             // Closing the background panel ends the whole application, including the text window.
-            FormClosing += (sender, e) => Application.Exit();
+            FormClosed += (sender, e) => Application.Exit();
         }
     }
 }
