@@ -15,6 +15,8 @@ public class TransparentWindow : Form
     private const int windowHeight = 180;
     //array para armazenar as mensagens
     private string[] messages = new string[7];
+    // The last full group, replaced whole on the pipe thread and read once by OnPaint.
+    private string[] shownMessages = new string[7];
     private int currentMessageIndex = 0;
 
     [DllImport("user32.dll", SetLastError = true)]
@@ -89,6 +91,7 @@ public class TransparentWindow : Form
                 currentMessageIndex = 0;
                 // Repaints only after a full group of five, so the display never mixes fields from
                 // different groups.
+                shownMessages = (string[])messages.Clone();
                 UpdateText();
             }
             
@@ -97,7 +100,7 @@ public class TransparentWindow : Form
 
     public void UpdateText()
     {
-        Invalidate(); // Força a janela a ser redesenhada(Forçar a janela a inicializar o método OnPaint())
+        BeginInvoke(new MethodInvoker(Invalidate)); // Força a janela a ser redesenhada(Forçar a janela a inicializar o método OnPaint())
     }
 
     // Sobrescreve o método OnPaint
@@ -112,11 +115,12 @@ public class TransparentWindow : Form
             float startX = 10;
             float startY = 10;
             // Before the first full group arrives, each slot is null and only the label is drawn.
-            e.Graphics.DrawString("Estado: "+messages[0], font, brush, startX, startY);
-            e.Graphics.DrawString("Porcentagem: "+messages[1], font, brush, startX, startY+30);
-            e.Graphics.DrawString("Tempo restante: "+messages[2], font, brush, startX, startY+60);
-            e.Graphics.DrawString("Capacidade: "+messages[3], font, brush, startX, startY+90);
-            e.Graphics.DrawString("Vida útil: "+messages[4], font, brush, startX, startY+120);
+            string[] shown = shownMessages;
+            e.Graphics.DrawString("Estado: "+shown[0], font, brush, startX, startY);
+            e.Graphics.DrawString("Porcentagem: "+shown[1], font, brush, startX, startY+30);
+            e.Graphics.DrawString("Tempo restante: "+shown[2], font, brush, startX, startY+60);
+            e.Graphics.DrawString("Capacidade: "+shown[3], font, brush, startX, startY+90);
+            e.Graphics.DrawString("Vida útil: "+shown[4], font, brush, startX, startY+120);
         }
     }
 
