@@ -11,7 +11,7 @@ public class TransparentWindow : Form
     private const int HWND_TOPMOST = -1;
     private const uint SWP_NOSIZE = 0x0001;
     private const uint SWP_NOZORDER = 0x0004;
-    private const int windowWidith = 300;
+    private const int windowWidth = 300;
     private const int windowHeight = 180;
     //array para armazenar as mensagens
     private string[] messages = new string[7];
@@ -41,7 +41,7 @@ public class TransparentWindow : Form
         // so mouse clicks pass through the window to whatever lies beneath.
         SetWindowLong(Handle, (-20), GetWindowLong(Handle, (-20)) | (0x00080000 | 0x00000020));
 
-        Size = new Size(windowWidith, windowHeight);
+        Size = new Size(windowWidth, windowHeight);
 
         SetWindowPos(Handle, (IntPtr)HWND_TOPMOST, 0, 0, 0, 0, SWP_NOSIZE | SWP_NOZORDER);
 
@@ -155,7 +155,7 @@ public class TransparentWindow : Form
             // capture input either.
             SetWindowLong(Handle, (-20), GetWindowLong(Handle, (-20)) | (0x00080000 | 0x00000020));
 
-            Size = new Size(windowWidith, windowHeight);
+            Size = new Size(windowWidth, windowHeight);
                 
             SetWindowPos(Handle, (IntPtr)HWND_TOPMOST, 0, 0, 0, 0, SWP_NOSIZE | SWP_NOZORDER);
 
